@@ -1,0 +1,14 @@
+namespace PrilaVik.Web.Api.Context
+{
+    using System.Collections.Generic;
+    using PrilaVik.Web.Api.Data;
+    using PrilaVik.Web.Api.Models;
+
+    public interface IUploadManager
+    {
+        void AddOrUpdate(ICollection<Models.Division> Divisions, out IList<string> files);
+        void AddOrUpdate(ICollection<Models.Slider> Sliders, out IList<string> files);
+        IEnumerable<Data.Division> GetDivisions();
+        IEnumerable<Data.Slider> GetSliders();
+    }
+}

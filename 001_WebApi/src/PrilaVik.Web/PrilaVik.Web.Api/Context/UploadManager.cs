@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Linq;
+using PrilaVik.Web.Api.Data;
+using PrilaVik.Web.Common.Security;
+using PrilaVik.Web.Api.Services;
+using System.Data.Entity.Core;
+
+namespace PrilaVik.Web.Api.Context
+{
+    public class UploadManager : IUploadManager
+    {
+        private DataContext _dbContext;
+
+        public UploadManager(DataContext dbContext)
+        {
+            _dbContext = dbContext;
+        }
+        #region Public Methods
+
+        public IEnumerable<Division> GetDivisions()
+        {
+            return this._dbContext.Divisions.AsEnumerable();
+        }
+
+        public IEnumerable<Slider> GetSliders()
+        {
+            return this._dbContext.Sliders.AsEnumerable();
+        }
+
+        /// <summary>
+        /// Save Division to Database
+        /// </summary>
+        /// <param name="Divisions"></param>
+        /// <param name="files"></param>
+        public void AddOrUpdate(ICollection<Models.Division> Divisions, out IList<string> files)
+        {
+            files = new List<string>(8);
+
+            foreach (Models.Division _division in Divisions)
+            {
+                Division existedDivision = this._dbContext.Divisions.FirstOrDefault(x => x.Identifier == _division.DivisionId);
+                if (existedDivision != null)
+                {
+                    existedDivision.DivisionName = _division.DivisionName == null ? existedDivision.DivisionName : _division.DivisionName;
+                    if (_division.FileName != null && existedDivision.ImgPath != _division.FileName)
+                    {
+                        files.Add(existedDivision.ImgPath);
+                        existedDivision.ImgPath = _division.FileName;
+                    }
+                }
+                else
+                {
+                    Division d = new Division()
+                    {
+                        Identifier = _division.DivisionId,
+                        DivisionName = _division.DivisionName,
+                        ImgPath = _division.FileName
+                    };
+                    this._dbContext.Divisions.Add(d);
+                }
+            }
+            this._dbContext.SaveChanges();
+        }
+
+        /// <summary>
+        /// Save Slider to Database
+        /// </summary>
+        /// <param name="Sliders"></param>
+        /// <param name="files"></param>
+        public void AddOrUpdate(ICollection<Models.Slider> Sliders, out IList<string> files)
+        {
+            files = new List<string>(3);
+
+            foreach (Models.Slider slider in Sliders)
+            {
+                Slider existedSlider = this._dbContext.Sliders.FirstOrDefault(x => x.Identifier == slider.SliderId);
+                if (existedSlider != null && existedSlider.FilePath != slider.FilePath)
+                {
+                    files.Add(existedSlider.FilePath);
+                    existedSlider.FilePath = slider.FilePath;
+                }
+                else if (existedSlider == null)
+                {
+                    Slider s = new Slider()
+                    {
+                        Identifier = slider.SliderId,
+                        FilePath = slider.FilePath
+                    };
+                    this._dbContext.Sliders.Add(s);
+                }
+            }
+            this._dbContext.SaveChanges();
+        }
+        #endregion
+    }
+}
