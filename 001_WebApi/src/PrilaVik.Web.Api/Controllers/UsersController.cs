@@ -40,5 +40,26 @@ namespace PrilaVik.Web.Api.Controllers
                 Content = stringContent
             };
         }
+
+        [HttpPost]
+        public HttpResponseMessage Post(User user)
+        {
+            _userManager.AddUser(user);
+            return new HttpResponseMessage(HttpStatusCode.OK);
+        }
+
+        [HttpPut]
+        public HttpResponseMessage Put(User user)
+        {
+            _userManager.UpdateUser(user);
+            return new HttpResponseMessage(HttpStatusCode.OK);
+        }
+
+        [HttpDelete]
+        public HttpResponseMessage Delete(string id)
+        {
+            _userManager.DeleteUser(id);
+            return new HttpResponseMessage(HttpStatusCode.OK);
+        }
     }
 }

@@ -5,6 +5,8 @@ using PrilaVik.Web.Api.Data;
 using System.Data.Entity;
 using PrilaVik.Web.Api.Migrations;
 
+namespace PrilaVik.Web.Api;
+
 public class DataContext : DbContext
 {
     /// <summary>

@@ -68,7 +68,8 @@ namespace PrilaVik.Web.Api.App_Start
             // pattern bindings applied in Configurator object
             NinjectConfigurator conf = new NinjectConfigurator();
             conf.Configure(kernel);
-            DelegatingHandler[] handlers = new DelegatingHandler[] { kernel.Get<ApiUsageLogger>()};
+            System.Web.Http.GlobalConfiguration.Configuration.MessageHandlers.Add(kernel.Get<ApiUsageLogger>());
+            DelegatingHandler[] handlers = new DelegatingHandler[] { kernel.Get<TokenAuthenticationMessageHandler>()};
             var routes = System.Web.Http.GlobalConfiguration.Configuration.Routes;
             var pipeline = HttpClientFactory.CreatePipeline(
                 new HttpControllerDispatcher(System.Web.Http.GlobalConfiguration.Configuration), handlers);

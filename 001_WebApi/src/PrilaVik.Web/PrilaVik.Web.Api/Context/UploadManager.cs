@@ -1,5 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Web;
+using Newtonsoft.Json;
 using PrilaVik.Web.Api.Data;
 using PrilaVik.Web.Common.Security;
 using PrilaVik.Web.Api.Services;
@@ -25,6 +31,46 @@ namespace PrilaVik.Web.Api.Context
         public IEnumerable<Slider> GetSliders()
         {
             return this._dbContext.Sliders.AsEnumerable();
+        }
+
+        /// <summary>
+        /// Save the uploaded divisions or sliders, each with the file named by its id, and delete the files they replace
+        /// </summary>
+        /// <param name="t">the read multipart content</param>
+        /// <returns>200 OK</returns>
+        public HttpResponseMessage UploadFile(Task<CustomMultipartFormDataStreamProvider> t)
+        {
+            var provider = t.Result;
+            IList<string> files;
+            if (provider.FormData["divisions"] != null)
+            {
+                var divisions = JsonConvert.DeserializeObject<List<Models.Division>>(provider.FormData["divisions"]);
+                foreach (Models.Division division in divisions)
+                {
+                    division.FileName = StoredFileName(provider, division.DivisionId);
+                }
+                AddOrUpdate(divisions, out files);
+            }
+            else
+            {
+                var sliders = JsonConvert.DeserializeObject<List<Models.Slider>>(provider.FormData["sliders"]);
+                foreach (Models.Slider slider in sliders)
+                {
+                    slider.FilePath = StoredFileName(provider, slider.SliderId);
+                }
+                AddOrUpdate(sliders, out files);
+            }
+            foreach (string file in files.Where(x => x != null))
+            {
+                File.Delete(Path.Combine(HttpRuntime.AppDomainAppPath, "Uploads", file));
+            }
+            return new HttpResponseMessage(HttpStatusCode.OK);
+        }
+
+        private static string StoredFileName(CustomMultipartFormDataStreamProvider provider, int id)
+        {
+            var fileData = provider.FileData.FirstOrDefault(x => x.Headers.ContentDisposition.Name.Trim('"') == id.ToString());
+            return fileData == null ? null : Path.GetFileName(fileData.LocalFileName);
         }
 
         /// <summary>

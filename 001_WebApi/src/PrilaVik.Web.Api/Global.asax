@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="PrilaVik.Web.Api.WebApiApplication" Language="C#" %>
