@@ -14,8 +14,7 @@ public class ApiTests
 
     static async Task<JsonElement> Login(string learnerId, string password)
     {
-        var body = JsonSerializer.Serialize(new { LearnerId = learnerId, Password = password });
-        var response = await Http.PostAsync("api/public/login", new StringContent(body, Encoding.UTF8, "application/json"));
+        var response = await Http.PostAsync("api/public/login", Json(new { LearnerId = learnerId, Password = password }));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
     }
@@ -116,16 +115,17 @@ public class ApiTests
     [Fact]
     public async Task UsageLog_HoldsNonGetCallsWithTheTokenMasked()
     {
-        string log = Path.Combine(WebRoot, "logs/usage.log");
-        await Token();
-        await Task.Delay(500);
-        int lines = File.ReadAllLines(log).Length;
-        await List("api/protected/division", await Token());
-        await Task.Delay(500);
-        var added = File.ReadAllLines(log).Skip(lines).ToList();
-        var login = Assert.Single(added);
-        Assert.Contains("api/public/login | POST", login);
-        Assert.Contains("{ \"accessToken\": \"***\"}", login);
+        string log = Path.Combine(WebRoot, "logs/usage.log"), probe = Guid.NewGuid().ToString(), line = null;
+        await Send(HttpMethod.Get, "api/protected/division?get=" + probe, await Token());
+        await Http.PostAsync("api/public/login?post=" + probe, Json(new { LearnerId = "1", Password = "admin" }));
+        for (int i = 0; i < 100 && line == null; i++)
+        {
+            await Task.Delay(100);
+            line = File.ReadLines(log).FirstOrDefault(x => x.Contains("post=" + probe));
+        }
+        Assert.Contains("| POST |", line);
+        Assert.EndsWith("| { \"accessToken\": \"***\"}", line);
+        Assert.DoesNotContain(File.ReadLines(log), x => x.Contains("get=" + probe));
     }
 
     [Fact]

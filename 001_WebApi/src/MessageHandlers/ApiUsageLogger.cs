@@ -17,7 +17,7 @@ namespace PrilaVik.Web.Api.MessageHandlers
             if (request.Method != HttpMethod.Get)
             {
                 var logEntry = CreateApiLogEntryWithRequestData(request);
-                task.ContinueWith(x =>
+                task = task.ContinueWith(x =>
                 {
                     var response = x.Result;
                     logEntry.ResponseStatusCode = response.StatusCode.ToString();
@@ -37,7 +37,7 @@ namespace PrilaVik.Web.Api.MessageHandlers
                     }
 
                     logger.Info("{0} | {1} | {2} | {3} | {4} | {5} | {6}", logEntry.RequestIpAddress, logEntry.RequestUri, logEntry.RequestMethod, logEntry.RequestTimestamp, logEntry.ResponseStatusCode, logEntry.ResponseTimestamp, logEntry.ResponseContent);
-                    
+                    return response;
                 }
                 );
             }
