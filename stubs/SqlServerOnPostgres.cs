@@ -112,6 +112,8 @@ namespace SqlServerOnPostgres
                 else if (operation is AddForeignKeyOperation foreignKey)
                     sql.Add("ALTER TABLE " + Name(foreignKey.DependentTable) + " ADD CONSTRAINT " + TSql.Quote(foreignKey.Name) + " FOREIGN KEY (" + Columns(foreignKey.DependentColumns)
                         + ") REFERENCES " + Name(foreignKey.PrincipalTable) + " (" + Columns(foreignKey.PrincipalColumns) + ")" + (foreignKey.CascadeDelete ? " ON DELETE CASCADE" : ""));
+                else if (operation is SqlOperation statement)
+                    sql.Add(TSql.ToPostgres(statement.Sql));
                 else if (operation is HistoryOperation history)
                     sql.AddRange(history.CommandTrees.Cast<DbInsertCommandTree>().Select(Insert));
                 else

@@ -204,6 +204,10 @@ public class ApiTests
         Assert.StartsWith("/WebApi/Uploads/", path);
         Assert.Equal(firstImage, await Download(path));
         Assert.Equal(secondImage, await Download(Item(sliders, "SliderId", second).GetProperty("FilePath").GetString()));
+
+        await Upload("api/protected/slider", "sliders", new[] { new { SliderId = first } }, new Dictionary<int, byte[]>());
+        Assert.Equal(path, Item(await List("api/protected/slider", await Token()), "SliderId", first).GetProperty("FilePath").GetString());
+        Assert.Equal(firstImage, await Download(path));
     }
 
     [Fact]

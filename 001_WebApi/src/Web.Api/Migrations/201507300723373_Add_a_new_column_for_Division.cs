@@ -9,6 +9,7 @@ namespace PrilaVik.Web.Api.Migrations
         {
             DropIndex("dbo.Divisions", "DivisionName");
             AddColumn("dbo.Divisions", "Identifier", c => c.Int(nullable: false));
+            Sql("UPDATE [dbo].[Divisions] SET [Identifier] = [DivisionId]");
             AlterColumn("dbo.Divisions", "DivisionName", c => c.String(nullable: false));
             CreateIndex("dbo.Divisions", "Identifier", unique: true, name: "DivisionIdentifier");
         }

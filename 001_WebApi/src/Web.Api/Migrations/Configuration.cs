@@ -1,5 +1,6 @@
 namespace PrilaVik.Web.Api.Migrations
 {
+    using System.Configuration;
     using System.Data.Entity;
     using System.Data.Entity.Migrations;
     using System.Linq;
@@ -31,7 +32,7 @@ namespace PrilaVik.Web.Api.Migrations
             if (adminUser == null)
             {
                 var salt = hasher.CreateSalt(32);
-                adminUser = new User { Username = "admin", LearnerId = "1", Password = hasher.Hash("admin", salt), Salt = salt };
+                adminUser = new User { Username = "admin", LearnerId = "1", Password = hasher.Hash(ConfigurationManager.AppSettings["adminPassword"], salt), Salt = salt };
                 adminUser.Roles.Add(adminRole);
                 context.Users.AddOrUpdate(adminUser);
                 context.SaveChanges();

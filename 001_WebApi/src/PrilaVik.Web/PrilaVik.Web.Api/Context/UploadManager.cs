@@ -120,7 +120,7 @@ namespace PrilaVik.Web.Api.Context
             foreach (Models.Slider slider in Sliders)
             {
                 Slider existedSlider = this._dbContext.Sliders.FirstOrDefault(x => x.Identifier == slider.SliderId);
-                if (existedSlider != null && existedSlider.FilePath != slider.FilePath)
+                if (existedSlider != null && slider.FilePath != null && existedSlider.FilePath != slider.FilePath)
                 {
                     files.Add(existedSlider.FilePath);
                     existedSlider.FilePath = slider.FilePath;

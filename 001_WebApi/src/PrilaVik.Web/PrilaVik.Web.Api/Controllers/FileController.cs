@@ -19,7 +19,7 @@ namespace PrilaVik.Web.Api.Controllers
             if (path == null)
                 return Request.CreateResponse(HttpStatusCode.NotFound);
 
-            string filename = path + @"\" + name;
+            string filename = path + @"\" + Path.GetFileName(name);
             var mimeType = MimeMappingStealer.GetMimeMapping(filename);
             
             // let Api respond with error page
