@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")"
 PORT=${PORT:-5080}
 FASTCGI_PORT=${FASTCGI_PORT:-5081}
-root=$PWD/001_WebApi/src/PrilaVik.Web.Api
+root=$PWD/src/PrilaVik.Web.Api
 run=$PWD/.run
 mkdir -p "$run/logs"
 dotnet build -nologo -v q "$root/PrilaVik.Web.Api.csproj"

@@ -9,7 +9,7 @@ using Xunit;
 public class ApiTests
 {
     static readonly HttpClient Http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:5080/WebApi/") };
-    static readonly string WebRoot = Path.Combine(AppContext.BaseDirectory, "../../../../001_WebApi/src/PrilaVik.Web.Api/");
+    static readonly string WebRoot = Path.Combine(AppContext.BaseDirectory, "../../../../src/PrilaVik.Web.Api/");
     const string Database = "Host=127.0.0.1;Database=prilavik;Username=prilavik;Password=prilavik";
 
     static async Task<JsonElement> Login(string learnerId, string password)
