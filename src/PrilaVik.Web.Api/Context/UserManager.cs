@@ -43,7 +43,7 @@ namespace PrilaVik.Web.Api.Context
 
         public void UpdateUser(Models.User user)
         {
-            Data.User _userobj = _dbContext.Users.Where(x => x.LearnerId == user.LearnerId).First() as Data.User;
+            Data.User _userobj = _dbContext.Users.Where(x => x.LearnerId == user.LearnerId).First();
             _userobj.Username = user.Username;
             // check if password changed then recompute new password
             if (user.Password != null)
@@ -70,18 +70,18 @@ namespace PrilaVik.Web.Api.Context
 
         public void DeleteUser(string learnerId)
         {
-            _dbContext.Users.Remove(_dbContext.Users.Where(x => x.LearnerId == learnerId).FirstOrDefault() as Data.User);
+            _dbContext.Users.Remove(_dbContext.Users.Where(x => x.LearnerId == learnerId).FirstOrDefault());
             _dbContext.SaveChanges();
         }
 
         public IEnumerable<Data.User> GetAllUser()
         {
-            return _dbContext.Users.AsEnumerable().ToList<Data.User>();
+            return _dbContext.Users.AsEnumerable().ToList();
         }
 
         public bool ValidateUser(LoginUser loginUser)
         {
-            Data.User user = _dbContext.Users.Where(x => x.LearnerId == loginUser.LearnerId).FirstOrDefault() as Data.User;
+            Data.User user = _dbContext.Users.Where(x => x.LearnerId == loginUser.LearnerId).FirstOrDefault();
             if ((user == null) || (user.Password != _passwordHasher.Hash(loginUser.Password, user.Salt)))
                 return false;
             return true;
@@ -89,8 +89,7 @@ namespace PrilaVik.Web.Api.Context
 
         public Data.User GetUser(LoginUser loginUser)
         {
-            Data.User user = _dbContext.Users.Where(x => x.LearnerId == loginUser.LearnerId).First() as Data.User;
-            return user;
+            return _dbContext.Users.Where(x => x.LearnerId == loginUser.LearnerId).First();
         }
 
         /// <summary>
@@ -100,11 +99,11 @@ namespace PrilaVik.Web.Api.Context
         /// <returns></returns>
         private Data.Role GetRole(Role role)
         {
-            Data.Role existedRole = _dbContext.Roles.FirstOrDefault(x => x.RoleName == role.ToString()); ;
+            Data.Role existedRole = _dbContext.Roles.FirstOrDefault(x => x.RoleName == role.ToString());
             if (existedRole == null)
             {
                 Data.Role newRole = new Data.Role() { RoleName = role.ToString() };
-                existedRole = _dbContext.Roles.Add(newRole) as Data.Role;
+                existedRole = _dbContext.Roles.Add(newRole);
             }
 
             return existedRole;

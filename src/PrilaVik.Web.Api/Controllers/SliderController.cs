@@ -51,13 +51,11 @@ namespace PrilaVik.Web.Api.Controllers
                 Directory.CreateDirectory(rootDirectory);
             }
             var provider = new CustomMultipartFormDataStreamProvider(rootDirectory);
-            var task = request.Content.ReadAsMultipartAsync(provider)
-              .ContinueWith<HttpResponseMessage>(t =>
-              {
+            return request.Content.ReadAsMultipartAsync(provider)
+                .ContinueWith<HttpResponseMessage>(t =>
+                {
                     return _uploadManager.UploadFile(t);
-               });
-
-              return task; 
+                });
         }
 
         string appendPath(string fileName)

@@ -45,14 +45,13 @@ namespace PrilaVik.Web.Api.MessageHandlers
         }
         private ApiLogEntry CreateApiLogEntryWithRequestData(HttpRequestMessage request)
         {
-            var logEntry = new ApiLogEntry()
+            return new ApiLogEntry()
             {
                 RequestIpAddress = request.Headers.Host,
                 RequestUri = request.RequestUri.AbsoluteUri,
                 RequestMethod = request.Method.Method,
                 RequestTimestamp = DateTime.Now
             };
-            return logEntry;
         }
 
         private class ApiLogEntry

@@ -24,9 +24,7 @@ namespace PrilaVik.Web.Api.Services
                 return fileTmpName;
             }
 
-            var val = fileTmpName + '.' + extension;
-
-            return val;
+            return fileTmpName + '.' + extension;
         }
     }
 }
