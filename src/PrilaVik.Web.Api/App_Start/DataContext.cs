@@ -47,21 +47,21 @@ public class DataContext : DbContext
     /// <returns>Number of records Save.</returns>
     public override int SaveChanges()
     {
-        var createdEtities = from p in this.ChangeTracker.Entries<AuditedEntity>()
+        var createdEntities = from p in this.ChangeTracker.Entries<AuditedEntity>()
                              where p.State == System.Data.Entity.EntityState.Added
                         select p.Entity;
 
-        var modifiedEtities = from p in this.ChangeTracker.Entries<AuditedEntity>()
+        var modifiedEntities = from p in this.ChangeTracker.Entries<AuditedEntity>()
                               where p.State == System.Data.Entity.EntityState.Modified
                               select p.Entity;
 
         var currentDate = DateTime.Now;
-        foreach (AuditedEntity entity in createdEtities)
+        foreach (AuditedEntity entity in createdEntities)
         {
             entity.createdAt = currentDate;
              entity.lastModifiedAt = currentDate;
         }
-        foreach (AuditedEntity entity in modifiedEtities)
+        foreach (AuditedEntity entity in modifiedEntities)
         {
             entity.lastModifiedAt = currentDate;
         }

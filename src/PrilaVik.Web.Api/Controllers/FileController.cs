@@ -33,13 +33,13 @@ namespace PrilaVik.Web.Api.Controllers
                     try
                     {
                         var buffer = new byte[65536];
-                        using (var video = File.OpenRead(filename))
+                        using (var fileStream = File.OpenRead(filename))
                         {
-                            var length = (int)video.Length;
+                            var length = (int)fileStream.Length;
                             var bytesRead = 1;
                             while (length > 0 && bytesRead > 0)
                             {
-                                bytesRead = video.Read(buffer, 0, Math.Min(length, buffer.Length));
+                                bytesRead = fileStream.Read(buffer, 0, Math.Min(length, buffer.Length));
                                 outputStream.Write(buffer, 0, bytesRead);
                                 length -= bytesRead;
                             }

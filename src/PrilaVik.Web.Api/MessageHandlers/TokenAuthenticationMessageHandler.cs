@@ -42,11 +42,11 @@ namespace PrilaVik.Web.Api.MessageHandlers
                 return CreateUnauthorizedResponse();
             }
 
-            string keyCode = authValue.Parameter;
+            string token = authValue.Parameter;
 
             try
             {
-                var jsonString = JsonWebToken.Decode(keyCode, AuthKey.secretKey, verify: true);
+                var jsonString = JsonWebToken.Decode(token, AuthKey.secretKey, verify: true);
 
                 var jsonSerializer = new JavaScriptSerializer();
                 var payload = jsonSerializer.DeserializeObject(jsonString)
